@@ -9,9 +9,9 @@ using Xunit;
 namespace Security.Tests
 {
     /// <summary>
-    /// Answers the dialogs a call opens, as the user would: a WinForms timer takes the topmost open
-    /// form and hands it to the next step that accepts it. A form left over when the steps are done
-    /// is closed, so an unexpected dialog fails the test instead of hanging it.
+    /// Answers the dialogs a call opens, as the user would: a WinForms timer hands each form that
+    /// comes to the top to the next step. A form that step does not accept, or that comes when the
+    /// steps are done, is closed, so an unexpected dialog fails the test instead of hanging it.
     /// </summary>
     internal sealed class Dialogs : IDisposable
     {
@@ -37,19 +37,47 @@ namespace Security.Tests
             return true;
         }
 
+        /// <summary>Picks the login dialog's certificate whose entry holds cert, enters the PIN and clicks OK.</summary>
+        public static Func<Form, bool> Login(string cert, string pin)
+        {
+            return form =>
+            {
+                if (form.GetType().Name != "LoginForm") return false;
+                ComboBox certs = (ComboBox)form.Controls.Find("cboCert", true)[0];
+                certs.SelectedIndex = certs.Items.Cast<object>().ToList().FindIndex(item => item.ToString().Contains(cert));
+                form.Controls.Find("txtPin", true)[0].Text = pin;
+                Click(form, "btnOk");
+                return true;
+            };
+        }
+
+        /// <summary>Clicks the login dialog's Cancel.</summary>
+        public static bool Cancel(Form form)
+        {
+            if (form.GetType().Name != "LoginForm") return false;
+            Click(form, "btnCancel");
+            return true;
+        }
+
+        /// <summary>Clicks after the timer's tick, so that a message box the click opens does not block the timer.</summary>
+        private static void Click(Form form, string button)
+        {
+            form.BeginInvoke(new Action(((Button)form.Controls.Find(button, true)[0]).PerformClick));
+        }
+
         private void Answer()
         {
             Form top = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Visible);
             if (top == null || top == last) return;
-            if (!Seen.Contains(top)) Seen.Add(top);
-            if (steps.Count == 0)
-            {
-                top.Close();
-            }
-            else if (steps.Peek()(top))
+            last = top;
+            Seen.Add(top);
+            if (steps.Count > 0 && steps.Peek()(top))
             {
                 steps.Dequeue();
-                last = top;
+            }
+            else
+            {
+                top.Close();
             }
         }
 

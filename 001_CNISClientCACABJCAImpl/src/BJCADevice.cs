@@ -460,6 +460,7 @@ namespace CNISClient.CA.CABJCAImpl
                 string Minute = time.Substring(10, 2);
                 string Second = time.Substring(12, 2);
                 string SignTime = Year + "/" + Month + "/" + Day + " " + Hour + ":" + Minute + ":" + Second;
+                return SignTime;
             }
             return null;
         }
@@ -483,8 +484,8 @@ namespace CNISClient.CA.CABJCAImpl
                 return null;
             }
 
-            // Uses the certificate value cached by the last successful login check.
-            return new X509Certificate2(strUserCert);
+            // Uses the Base64 certificate cached by the last successful login check.
+            return new X509Certificate2(Convert.FromBase64String(strUserCert));
         }
 
         /**
