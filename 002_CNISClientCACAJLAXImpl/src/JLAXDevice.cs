@@ -503,7 +503,7 @@ namespace CNISClient.CA.CAJLAXImpl
                 return null;
             }
 
-            return new X509Certificate2(strUserCert);
+            return new X509Certificate2(Convert.FromBase64String(strUserCert));
         }
 
         /// <summary>
