@@ -16,7 +16,8 @@ namespace JITClientCOMAPILib
         public int InitServerConnectEx(string host, int port)
         {
             this.host = host;
-            return errorCode = string.IsNullOrEmpty(host) ? ERR_NOT_CONNECTED : 0;
+            Connected();
+            return errorCode;
         }
 
         public int SetServerUriEx(string uri)
