@@ -20,7 +20,7 @@ namespace Security.Tests
         protected override string CertOf(string holder) => "CN=" + holder;
 
         [Fact]
-        public void SignatureVerifiesAndAChangedOneDoesNot()
+        public void SignatureVerifiesForItsOwnTextAndAChangedOneDoesNot()
         {
             DefaultCADevice device = NewDevice();
             using (Dialogs dialogs = new Dialogs(LoginZhangSan))
@@ -31,6 +31,7 @@ namespace Security.Tests
 
                 Assert.True(device.VerifySignature("体温 36.5", signature, ZhangSan, ZhangSanIdNo, "u1"));
                 Assert.False(device.VerifySignature("体温 36.5", changed, ZhangSan, ZhangSanIdNo, "u1"));
+                Assert.False(device.VerifySignature("体温 38.5", signature, ZhangSan, ZhangSanIdNo, "u1"));
                 Assert.Single(dialogs.Seen);
             }
         }

@@ -550,6 +550,7 @@ namespace CNISClient.CA.CABJCAImpl
                 // certificate but no image is treated as a failed login.
                 if (string.IsNullOrEmpty(frmLogin.StrPicBase64))
                 {
+                    frmLogin.Dispose();
                     return false;
                 }
 

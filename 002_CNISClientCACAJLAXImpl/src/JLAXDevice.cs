@@ -412,12 +412,11 @@ namespace CNISClient.CA.CAJLAXImpl
                 return false;
             }
 
-            // Only the signed data is passed, because an attached signature carries its own
-            // content.
+            // An attached signature carries its own content, which must be the original text.
             ConnectToSignServer(signSrvIP, signSrvPort);
 
             errlogid = JITClient.VerifyAttachedSign(signData);
-            if (errlogid != 0)
+            if (errlogid != 0 || JITClient.GetAttachedSignData(signData) != orginData)
             {
                 log.Error("验证失败！ " + errlogid + JITClient.GetErrorMessage(errlogid));
 
@@ -548,9 +547,9 @@ namespace CNISClient.CA.CAJLAXImpl
                 keyPassword = loginForm.KeyPassword;
                 certDN = loginForm.CertDN;
 
-                // The dialog is disposed only on the success path.
                 if (string.IsNullOrEmpty(loginForm.StrPicBase64))
                 {
+                    loginForm.Dispose();
                     return false;
                 }
 

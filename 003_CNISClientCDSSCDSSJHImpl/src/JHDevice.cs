@@ -76,8 +76,10 @@ namespace CNISClient.CDSS.CDSSJHImpl
 
             object obj = constructor.Invoke(new object[] { });
             // The current process handle is passed as an int, so on a 64-bit process ToInt32
-            // throws if the handle value does not fit in 32 bits.
-            int handle = Process.GetCurrentProcess().Handle.ToInt32();
+            // throws if the handle value does not fit in 32 bits. The Process, and so the handle,
+            // is released when this method returns.
+            using Process currentProcess = Process.GetCurrentProcess();
+            int handle = currentProcess.Handle.ToInt32();
             string json = data.ToString();
             log.Info("准备调用SendData, " + json);
             noArgmethod.Invoke(obj, new object[] { handle, json });

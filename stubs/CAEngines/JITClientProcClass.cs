@@ -72,6 +72,12 @@ namespace JITClientCOMAPILib
             return errorCode;
         }
 
+        /// <summary>The original text an attached signature carries; null when it can't be read.</summary>
+        public string GetAttachedSignData(string sign)
+        {
+            return JITComVCTKExLib.JITVCTKEx.AttachedData(sign);
+        }
+
         public int GetErrorCodeEx()
         {
             return errorCode;

@@ -116,5 +116,18 @@ namespace JITComVCTKExLib
                 return false;
             }
         }
+
+        /// <summary>The text an attached signature carries, or null when it can't be read.</summary>
+        internal static string AttachedData(string sign)
+        {
+            try
+            {
+                return Encoding.UTF8.GetString(Convert.FromBase64String(Encoding.UTF8.GetString(Convert.FromBase64String(sign)).Split('|')[0]));
+            }
+            catch (Exception)
+            {
+                return null;
+            }
+        }
     }
 }

@@ -1,5 +1,5 @@
 using System;
-using System.Collections.Generic;
+using System.Collections.Concurrent;
 using System.Reflection;
 using CNISClient.CDSS.CDSSInterface.Ex;
 
@@ -45,7 +45,7 @@ namespace CNISClient.CDSS.CDSSInterface.Device
         /// Keyed by class name alone; later calls get the cached instance whatever assembly or
         /// xmlParam they pass.
         /// </summary>
-        private static Dictionary<string, CDSSDevice> devices = new Dictionary<string, CDSSDevice>();
+        private static ConcurrentDictionary<string, CDSSDevice> devices = new ConcurrentDictionary<string, CDSSDevice>();
         private static object _lock = new object();
     }
 }
