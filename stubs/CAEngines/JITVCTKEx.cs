@@ -108,7 +108,7 @@ namespace JITComVCTKExLib
         {
             try
             {
-                string[] parts = Encoding.UTF8.GetString(Convert.FromBase64String(sign)).Split('|');
+                string[] parts = Parts(sign);
                 return parts.Length == 3 && UsbKey.Verify(new X509Certificate2(Convert.FromBase64String(parts[1])), Convert.FromBase64String(parts[0]), parts[2]);
             }
             catch (Exception)
@@ -122,12 +122,18 @@ namespace JITComVCTKExLib
         {
             try
             {
-                return Encoding.UTF8.GetString(Convert.FromBase64String(Encoding.UTF8.GetString(Convert.FromBase64String(sign)).Split('|')[0]));
+                return Encoding.UTF8.GetString(Convert.FromBase64String(Parts(sign)[0]));
             }
             catch (Exception)
             {
                 return null;
             }
+        }
+
+        /// <summary>An attached signature's parts: data, certificate and signature, each Base64.</summary>
+        private static string[] Parts(string sign)
+        {
+            return Encoding.UTF8.GetString(Convert.FromBase64String(sign)).Split('|');
         }
     }
 }
