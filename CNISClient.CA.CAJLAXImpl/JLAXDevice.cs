@@ -22,7 +22,7 @@ namespace CNISClient.CA.CAJLAXImpl
         /// Holds the last component error code. The connect helpers use a local variable of the
         /// same name instead.
         /// </summary>
-        private int errlogid;
+        private int errorCode;
 
         //调用安信接口的时候隐掉本客户端自己的加密机连接界面
         private string InitParam = "<?xml version=\"1.0\" encoding=\"utf-8\"?><authinfo><liblist><lib type=\"SKF\" version=\"1.1\" dllname=\"bXRva2VuX2dtMzAwMF9wY3NjLmRsbA==\" ><algid val=\"SHA1\" sm2_hashalg=\"sm3\"/></lib></liblist></authinfo>";
@@ -283,11 +283,11 @@ namespace CNISClient.CA.CAJLAXImpl
 
             // The timestamp covers the original text, not the signature. If stamping fails, the
             // signature is still returned, just without a timestamp.
-            SignResult tmp = Timestamp(data, empName, empIdNo, userId);
+            SignResult tsSignResult = Timestamp(data, empName, empIdNo, userId);
 
-            if (tmp != null)
+            if (tsSignResult != null)
             {
-                signResult.timestamp = tmp.timestamp;
+                signResult.timestamp = tsSignResult.timestamp;
             }
 
             return signResult;
@@ -341,15 +341,15 @@ namespace CNISClient.CA.CAJLAXImpl
             ConnectToTsaServer(tsSrvIP, tsSrvPort);
 
             // The timestamp request uses SHA1, set when the connection was made.
-            string sign_str = JITClient.TsaSign("", 1, data);
+            string timestamp = JITClient.TsaSign("", 1, data);
 
-            log.Info("调用TsaSign返回: " + sign_str);
+            log.Info("调用TsaSign返回: " + timestamp);
 
-            if (sign_str == null || sign_str == "" || sign_str.Length == 0)
+            if (timestamp == null || timestamp == "")
             {
-                errlogid = JITClient.GetErrorCodeEx();
+                errorCode = JITClient.GetErrorCodeEx();
 
-                string strErrMsg = "加盖时间戳失败, 调用吉林安信的TsaSign接口没有返回数据, " + errlogid + JITClient.GetErrorMessage(errlogid);
+                string strErrMsg = "加盖时间戳失败, 调用吉林安信的TsaSign接口没有返回数据, " + errorCode + JITClient.GetErrorMessage(errorCode);
                 System.Windows.Forms.MessageBox.Show(strErrMsg, "提示", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Warning);
 
                 log.Error(strErrMsg);
@@ -358,7 +358,7 @@ namespace CNISClient.CA.CAJLAXImpl
             {
                 signResult = new SignResult()
                 {
-                    timestamp = sign_str
+                    timestamp = timestamp
                 };
             }
 
@@ -415,10 +415,10 @@ namespace CNISClient.CA.CAJLAXImpl
             // An attached signature carries its own content, which must be the original text.
             ConnectToSignServer(signSrvIP, signSrvPort);
 
-            errlogid = JITClient.VerifyAttachedSign(signData);
-            if (errlogid != 0 || JITClient.GetAttachedSignData(signData) != orginData)
+            errorCode = JITClient.VerifyAttachedSign(signData);
+            if (errorCode != 0 || JITClient.GetAttachedSignData(signData) != orginData)
             {
-                log.Error("验证失败！ " + errlogid + JITClient.GetErrorMessage(errlogid));
+                log.Error("验证失败！ " + errorCode + JITClient.GetErrorMessage(errorCode));
 
                 JITClient.FinalizeServerConnectEx();
 
@@ -471,8 +471,8 @@ namespace CNISClient.CA.CAJLAXImpl
 
             string tsignstr = JITClient.VerifyTsaSign(timestamp);
 
-            errlogid = JITClient.GetErrorCodeEx();
-            if (errlogid == 0)
+            errorCode = JITClient.GetErrorCodeEx();
+            if (errorCode == 0)
             {
                 JITClient.FinalizeServerConnectEx();
                 
@@ -480,8 +480,7 @@ namespace CNISClient.CA.CAJLAXImpl
                 return tsignstr;
             }
 
-            errlogid = JITClient.GetErrorCodeEx();
-            log.Error("验证失败！ " + errlogid + JITClient.GetErrorMessage(errlogid));
+            log.Error("验证失败！ " + errorCode + JITClient.GetErrorMessage(errorCode));
 
             JITClient.FinalizeServerConnectEx();
 
@@ -567,28 +566,28 @@ namespace CNISClient.CA.CAJLAXImpl
         /// </summary>
         private void ConnectToTsaServer(string tsSrvIP, int tsSrvPort)
         {
-            int errlogid;
+            int errorCode;
             //连接时间戳服务器
-            errlogid = JITClient.InitServerConnectEx(tsSrvIP, tsSrvPort);
-            if (errlogid != 0)
+            errorCode = JITClient.InitServerConnectEx(tsSrvIP, tsSrvPort);
+            if (errorCode != 0)
             {
-                log.Error(JITClient.GetErrorMessage(errlogid));
+                log.Error(JITClient.GetErrorMessage(errorCode));
             }
 
             //连接Server服务
-            errlogid = JITClient.SetServerUriEx("/signserver/service/xml");
-            if (errlogid != 0)
+            errorCode = JITClient.SetServerUriEx("/signserver/service/xml");
+            if (errorCode != 0)
             {
-                log.Error(JITClient.GetErrorMessage(errlogid));
+                log.Error(JITClient.GetErrorMessage(errorCode));
                 JITClient.FinalizeServerConnectEx();
                 return;
             }
 
             //设置算法
-            errlogid = JITClient.SetAlgorithmEx("SHA1", "");
-            if (errlogid != 0)
+            errorCode = JITClient.SetAlgorithmEx("SHA1", "");
+            if (errorCode != 0)
             {
-                log.Error(JITClient.GetErrorMessage(errlogid));
+                log.Error(JITClient.GetErrorMessage(errorCode));
                 JITClient.FinalizeServerConnectEx();
                 return;
             }
@@ -599,28 +598,28 @@ namespace CNISClient.CA.CAJLAXImpl
         #region 连接签名服务器
         private void ConnectToSignServer(string signSrvIP, int signSrvPort)
         {
-            int errlogid;
+            int errorCode;
             //连接签名服务端
-            errlogid = JITClient.InitServerConnectEx(signSrvIP, signSrvPort);
-            if (errlogid != 0)
+            errorCode = JITClient.InitServerConnectEx(signSrvIP, signSrvPort);
+            if (errorCode != 0)
             {
-                log.Error(JITClient.GetErrorMessage(errlogid));
+                log.Error(JITClient.GetErrorMessage(errorCode));
             }
 
             //连接Server服务
-            errlogid = JITClient.SetServerUriEx("/signserver/service/xml");
-            if (errlogid != 0)
+            errorCode = JITClient.SetServerUriEx("/signserver/service/xml");
+            if (errorCode != 0)
             {
-                log.Error(JITClient.GetErrorMessage(errlogid));
+                log.Error(JITClient.GetErrorMessage(errorCode));
                 JITClient.FinalizeServerConnectEx();
                 return;
             }
 
             //设置证书别名
-            errlogid = JITClient.SetCertAliasEx("");
-            if (errlogid != 0)
+            errorCode = JITClient.SetCertAliasEx("");
+            if (errorCode != 0)
             {
-                log.Error(JITClient.GetErrorMessage(errlogid));
+                log.Error(JITClient.GetErrorMessage(errorCode));
                 JITClient.FinalizeServerConnectEx();
                 return;
             }
