@@ -57,7 +57,7 @@ namespace CNISClient.CDSS.CDSSJHImpl
             Assembly assembly = Assembly.LoadFrom(dllPath);
             Type SendClass = assembly.GetType("CDSS_CSharp.CSharpDLL");
             ConstructorInfo constructor = SendClass.GetConstructor(new Type[] { });
-            MethodInfo noArgmethod = SendClass.GetMethod("SendData");
+            MethodInfo sendDataMethod = SendClass.GetMethod("SendData");
 
             // Every page source sent is prefixed with "80-", e.g. "ward" becomes "80-ward".
             pageSource = "80-" + pageSource;
@@ -82,7 +82,7 @@ namespace CNISClient.CDSS.CDSSJHImpl
             int handle = currentProcess.Handle.ToInt32();
             string json = data.ToString();
             log.Info("准备调用SendData, " + json);
-            noArgmethod.Invoke(obj, new object[] { handle, json });
+            sendDataMethod.Invoke(obj, new object[] { handle, json });
             log.Info("准备调用SendData完成");
         }
     }

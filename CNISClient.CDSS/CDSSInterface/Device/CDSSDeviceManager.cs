@@ -23,7 +23,6 @@ namespace CNISClient.CDSS.CDSSInterface.Device
                         try
                         {
                             Assembly deviceAssembly = Assembly.Load(assemblyName);
-                            deviceAssembly.GetType(fullClassName);
                             CDSSDevice device = deviceAssembly.CreateInstance(fullClassName) as CDSSDevice;
                             device.Init(xmlParam);
                             // Cached only after Init returns, so a failed load or Init is retried
